@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+
+namespace Alvedor.bnNETServiceBasics.Infrastructure
+{
+public static class DateTimeIntervalExtension
+	{
+		public static TimeSpan GetTimeAfterIntervals(this IEnumerable<DateTimeInterval> intervals, short additionalMinutes, short additionalHours = 0)
+		{
+			var orderedIntervals = intervals.ToList();
+
+			var intervalsMax = orderedIntervals.Max().Bis;
+			var timeAfterMax = intervalsMax.AddHours(additionalHours).AddMinutes(additionalMinutes);
+			if (!timeAfterMax.Date.Equals(intervalsMax.Date))
+				if (timeAfterMax.TimeOfDay >= orderedIntervals.Min().Von.TimeOfDay)
+					throw new InvalidOperationException("Determined Time is in Datetimeinterval!");
+
+
+			return timeAfterMax.TimeOfDay;
+		}
+
+		public static TimeSpan GetTimeBeforeIntervals(this IEnumerable<DateTimeInterval> intervals, short reducedMinutes, short reducedHours = 0)
+		{
+			var orderedIntervals = intervals.ToList();
+
+			var intervalsMax = orderedIntervals.Min().Von;
+			var timeBefore = intervalsMax.AddHours(-reducedHours).AddMinutes(-reducedMinutes);
+
+			if (!timeBefore.Date.Equals(intervalsMax.Date))
+				if (timeBefore.TimeOfDay <= orderedIntervals.Max().Bis.TimeOfDay)
+					throw new InvalidOperationException("Determined Time is in Datetimeinterval!");
+
+			return timeBefore.TimeOfDay;
+		}
+	}
+}

@@ -1,0 +1,195 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+using System.Collections.Generic;
+using System.ComponentModel;
+
+namespace Alvedor.ServiceInstaller
+{
+    /// <summary>
+    /// Detects and installs the .NET runtime that a service executable declares in its
+    /// runtimeconfig.json.
+    /// </summary>
+    internal class dotnetHelper
+    {
+        public bool IsDotNetCoreApp(string configFile)
+        {
+            // A service counts as a .NET Core app when Appsettings.json sits next to its config
+            // file.
+            var dotnetCorfig = Path.Combine(Path.GetDirectoryName(configFile), "Appsettings.json");
+            return File.Exists(dotnetCorfig);
+        }
+
+        public void InstallRequiredRuntime(string pathToExe)
+        {
+            var requiredRuntime = GetRequiredRuntime(pathToExe);
+            // The dotnet CLI is needed for the version check and the install below, so it is
+            // installed first through winget.
+            if (!IsDotNetInstalled())
+            {
+                if (!IsWinGetInstalled())
+                {
+                    throw new Exception($"Dotnet is not installed and winget is not installed. Please install dotnet runtime {requiredRuntime.Item1} {requiredRuntime.Item2} or winget manually and restart this installer");
+                }
+                // Starts winget without waiting, so the runtime check below can run before that
+                // install finishes.
+                InstallDotNetPerWinGet();
+            }
+
+            // Any installed runtime of the same type with an equal or higher version counts, e.g.
+            // 6.0.5 satisfies 6.0.0.
+            if (!IsRequiredRuntimeInstalled(requiredRuntime))
+                InstallDotNetRuntime(requiredRuntime.Item1, requiredRuntime.Item2);
+        }
+
+        private bool IsWinGetInstalled()
+        {
+            var process = new Process
+            {
+                StartInfo =
+                {
+                    RedirectStandardOutput = true, FileName = "winget", Arguments = "--version",
+                    UseShellExecute = false
+                }
+            };
+
+            try
+            {
+                // Win32Exception means the executable was not found on PATH, which is treated as
+                // not installed.
+                process.Start();
+            }
+            catch (Win32Exception)
+            {
+                return false;
+            }
+            var output = process.StandardOutput.ReadToEnd();
+            // The output was already read to its end, so this wait only bounds the exit, at 1
+            // second.
+            process.WaitForExit(1000);
+
+            return !string.IsNullOrEmpty(output);
+        }
+
+        private void InstallDotNetPerWinGet()
+        {
+            var process = new Process
+            {
+                StartInfo =
+                {
+                    RedirectStandardOutput = false, FileName = "cmd",
+                    Arguments = "/c winget install --id Microsoft.dotnet --accept-package-agreements ",
+                    UseShellExecute = false
+                }
+            };
+
+            process.Start();
+        }
+
+        private void InstallDotNetRuntime(Version version, RuntimeType runtimeType)
+        {
+            var process = new Process
+            {
+                StartInfo =
+                {
+                    RedirectStandardOutput = true, FileName = "dotnet", Arguments = string.Format("install --runtime {0} {1}", runtimeType.GetDescription(), version), UseShellExecute = false
+                }
+            };
+
+            process.Start();
+            var output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit(15000);
+            // The install is treated as failed when its output contains "error" or "exception", in
+            // any case.
+            if (output.ToLower().Contains("error") || output.ToLower().Contains("exception"))
+                throw new Exception(output);
+        }
+
+        private bool IsRequiredRuntimeInstalled(Tuple<Version, RuntimeType> requiredRuntime)
+        {
+            var dotNetCliVersions = GetDotNetCliRuntimeVersions(requiredRuntime.Item2);
+            return dotNetCliVersions.Any(v => v >= requiredRuntime.Item1);
+        }
+
+        private bool IsDotNetInstalled()
+        {
+            var process = new Process { StartInfo = { RedirectStandardOutput = true, FileName = "dotnet", Arguments = "--version", UseShellExecute = false } };
+            try
+            {
+                process.Start();
+            }
+            catch (Win32Exception)
+            {
+                return false;
+            }
+            var output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit(1000);
+
+            return !String.IsNullOrEmpty(output);
+        }
+
+        private List<Version> GetDotNetCliRuntimeVersions(RuntimeType runtimeType)
+        {
+            var process = new Process { StartInfo = { RedirectStandardOutput = true, FileName = "dotnet", Arguments = "--list-runtimes", UseShellExecute = false } };
+            process.Start();
+            var output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit(15000);
+
+            var versions = new List<Version>();
+            foreach (var line in output.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                // Lines look like "Microsoft.NETCore.App 6.0.5 [path]". The second space-separated
+                // field is the version, and the type is matched by its Description text.
+                if (!line.Contains(runtimeType.GetDescription()))
+                {
+                    continue;
+                }
+
+                var lineVersion = line.Split(' ')[1];
+                // Version.Parse throws on preview suffixes such as "7.0.0-rc.1".
+                versions.Add(Version.Parse(lineVersion));
+            }
+
+            return versions;
+        }
+
+        private Tuple<Version, RuntimeType> GetRequiredRuntime(string pathToExe)
+        {
+            var filename = GetRuntimeConfigJsonPath(pathToExe);
+            var json = File.ReadAllText(filename);
+            var jsonDocument = JsonDocument.Parse(json);
+            // Reads runtimeOptions.framework.name and runtimeOptions.framework.version. A missing
+            // property throws KeyNotFoundException.
+            var runtimeOptions = jsonDocument.RootElement.GetProperty("runtimeOptions");
+            var framework = runtimeOptions.GetProperty("framework");
+            var name = framework.GetProperty("name").GetString();
+            var runtimetype = GetRuntime(name);
+            var version = framework.GetProperty("version").GetString();
+            
+            return new Tuple<Version, RuntimeType>(Version.Parse(version), runtimetype);
+        }
+
+        private static string GetRuntimeConfigJsonPath(string pathToExe)
+        {
+            // For example, C:\Svc\App.exe maps to C:\Svc\App.runtimeconfig.json.
+            var filename = Path.Combine(Path.GetDirectoryName(pathToExe), Path.GetFileNameWithoutExtension(pathToExe) + ".runtimeconfig.json");
+            return filename;
+        }
+
+        private RuntimeType GetRuntime(string description)
+        {
+            var runtimeType = typeof(RuntimeType);
+            // Uses the first declared enum member's Description, parsed back as an enum name. The
+            // framework name argument is not consulted.
+            var enumMember = runtimeType.GetMember(runtimeType.GetEnumName(runtimeType.GetEnumValues().GetValue(0)));
+            var descAttributes = enumMember[0].GetCustomAttributes(typeof(DescriptionAttribute), false);
+            var descAttr = (DescriptionAttribute)descAttributes[0];
+            var desc = descAttr.Description;
+            var runtime = (RuntimeType)Enum.Parse(runtimeType, desc);
+            return runtime;
+        }
+    }
+}
