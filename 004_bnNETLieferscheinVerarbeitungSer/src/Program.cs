@@ -41,7 +41,7 @@ namespace bnNETLieferscheinVerarbeitungService
                 //Dependencies für den ServicControl registrieren
                 cfg.UseAutofacContainer(container);
 
-                cfg.Service<ServiceControl>(srv =>
+                cfg.Service<ServiceInfrastructure.ServiceControl>(srv =>
                 {
                     // ServiceControl is registered SingleInstance, so Topshelf gets the same
                     // instance for both start and stop, which keeps the scheduler reference from
@@ -75,7 +75,7 @@ namespace bnNETLieferscheinVerarbeitungService
         {
             var c = new ContainerBuilder();
 
-            c.RegisterType<ServiceControl>().SingleInstance();
+            c.RegisterType<ServiceInfrastructure.ServiceControl>().SingleInstance();
             c.RegisterType<LieferscheinVerarbeitungJob>();
             // SingleInstance means the external component's Init runs only once per process, and
             // every job run shares the same initialised wrapper.

@@ -19,7 +19,7 @@ namespace bnNETLieferscheinVerarbeitungService.Wrapper
         private readonly BasicsWrapper _basicsWrapper;
         private const string LieferscheinServiceClassName = "ALVEDOR.Bestellwesen.bnNETZugF20Srv.Verarbeitung.LieferscheinverarbeitungsService";
 
-        public ZugferdWrapper(ILogger logger, IBasicServiceSettings basicServiceSettings, BasicsWrapper basicsWrapper)
+        public ZugferdWrapper(Alvedor.bnNETServiceBasics.Logging.Contracts.IServiceBasicsLogger logger, IBasicServiceSettings basicServiceSettings, BasicsWrapper basicsWrapper)
             : base(logger, basicServiceSettings, "bnNETZugF20Srv.dll")
         {
             _basicsWrapper = basicsWrapper;
