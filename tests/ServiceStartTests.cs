@@ -52,5 +52,22 @@ namespace Backend.Tests
                 Assert.Equal(new[] { "LieferscheinVerarbeitungJob", "ServiceInfoWriteJob", "UpdateJob" }, StartAndListJobs(serviceControl));
             }
         }
+
+        [Theory]
+        [InlineData("DoNotTransmitDataForServiceConsole", "ServiceInfoWriteJob")]
+        [InlineData("DisableUpdate", "UpdateJob")]
+        public void SwitchedOffJobIsNotScheduled(string setting, string job)
+        {
+            TestConfig.SetAppSetting(setting, "true");
+            try
+            {
+                using (var container = BuildContainerAsProgramDoes(typeof(bnNetRemindService.TextKonstanten).Assembly))
+                    Assert.DoesNotContain(job, StartAndListJobs(container.Resolve<bnNetRemindService.Infrastructure.ServiceControl>()));
+            }
+            finally
+            {
+                TestConfig.SetAppSetting(setting, "false");
+            }
+        }
     }
 }
