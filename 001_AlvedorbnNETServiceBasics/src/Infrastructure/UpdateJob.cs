@@ -59,7 +59,8 @@ namespace Alvedor.bnNETServiceBasics.Infrastructure
 			}
 
 			//Dateipfadeinstellungen aus Konfigurationen
-			var programdataSubDirectory = @"ALVEDOR Informationssysteme GmbH\" + _windowsServiceWindowsServiceSettings.ServiceName + @".Updater\";
+			// Path.Combine, not backslashes: the updater is started in this folder, and Mono's process start maps no backslashes
+			var programdataSubDirectory = Path.Combine("ALVEDOR Informationssysteme GmbH", _windowsServiceWindowsServiceSettings.ServiceName + ".Updater");
 			var updaterZipFileName = _updaterSettings.UpdaterAsseblyName + ".zip";
 			var updaterExeFileName = _updaterSettings.UpdaterAsseblyName + ".exe";
 			var targetFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), programdataSubDirectory);
