@@ -181,15 +181,9 @@ namespace Alvedor.ServiceInstaller
 
         private RuntimeType GetRuntime(string description)
         {
-            var runtimeType = typeof(RuntimeType);
-            // Uses the first declared enum member's Description, parsed back as an enum name. The
-            // framework name argument is not consulted.
-            var enumMember = runtimeType.GetMember(runtimeType.GetEnumName(runtimeType.GetEnumValues().GetValue(0)));
-            var descAttributes = enumMember[0].GetCustomAttributes(typeof(DescriptionAttribute), false);
-            var descAttr = (DescriptionAttribute)descAttributes[0];
-            var desc = descAttr.Description;
-            var runtime = (RuntimeType)Enum.Parse(runtimeType, desc);
-            return runtime;
+            // The member whose Description is the given framework name, e.g. "Microsoft.NETCore.App";
+            // an unknown name throws.
+            return Enum.GetValues(typeof(RuntimeType)).Cast<RuntimeType>().First(r => r.GetDescription() == description);
         }
     }
 }
