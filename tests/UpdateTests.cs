@@ -68,24 +68,22 @@ namespace Backend.Tests
         private static string UpdaterFolder(string serviceName) =>
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ALVEDOR Informationssysteme GmbH", serviceName + ".Updater");
 
-        private static async Task ExecuteUpdateJob()
+        private static async Task<IList<string>> ExecuteUpdateJob()
         {
             var log = StandIn.CatchLog();
             using (var container = StandIn.BuildRemindContainer())
             {
                 var job = JobBuilder.Create<UpdateJob>().WithIdentity("UpdateJob", "Test").Build();
-                var trigger = new SimpleTriggerImpl("NightlyTrigger");
-                var bundle = new TriggerFiredBundle(job, trigger, null, false, DateTimeOffset.Now, null, null, null);
+                var bundle = new TriggerFiredBundle(job, new SimpleTriggerImpl("NightlyTrigger"), null, false, DateTimeOffset.Now, null, null, null);
                 await container.Resolve<UpdateJob>().Execute(new JobExecutionContextImpl(null, bundle, null));
             }
-            Assert.DoesNotContain(log.Logs, l => l.StartsWith("Error|") && !l.Contains("servicename"));
+            return log.Logs;
         }
 
         [Fact]
         public async Task UpdateJob_DownloadsAndExtractsTheUpdater()
         {
-            await ExecuteUpdateJob();
-
+            Assert.DoesNotContain(await ExecuteUpdateJob(), l => l.StartsWith("Error|"));
             Assert.True(File.Exists(Path.Combine(UpdaterFolder("TestService"), "ServiceUpdater.zip")));
             Assert.True(File.Exists(Path.Combine(UpdaterFolder("TestService"), "ServiceUpdater.exe")));
         }
@@ -94,15 +92,9 @@ namespace Backend.Tests
         public async Task UpdateJob_FailingServerIsLoggedAndNothingExtracted()
         {
             TestConfig.SetAppSetting("UpdaterSourceDirectory", "Missing");
-            var log = StandIn.CatchLog();
-            using (var container = StandIn.BuildRemindContainer())
-            {
-                var job = JobBuilder.Create<UpdateJob>().WithIdentity("UpdateJob", "Test").Build();
-                var bundle = new TriggerFiredBundle(job, new SimpleTriggerImpl("NightlyTrigger"), null, false, DateTimeOffset.Now, null, null, null);
-                await container.Resolve<UpdateJob>().Execute(new JobExecutionContextImpl(null, bundle, null));
-            }
+            var log = await ExecuteUpdateJob();
 
-            Assert.Contains(log.Logs, l => l.StartsWith("Error|ServiceBasics|Updater konnte nicht von '" + _url + "Missing/ServiceUpdater.zip'"));
+            Assert.Contains(log, l => l.StartsWith("Error|ServiceBasics|Updater konnte nicht von '" + _url + "Missing/ServiceUpdater.zip'"));
             Assert.Empty(Directory.GetFiles(UpdaterFolder("TestService")));
         }
 
