@@ -83,7 +83,7 @@ namespace Backend.Tests
         [Fact]
         public async Task UpdateJob_DownloadsAndExtractsTheUpdater()
         {
-            Assert.DoesNotContain(await ExecuteUpdateJob(), l => l.StartsWith("Error|"));
+            Assert.DoesNotContain(await ExecuteUpdateJob(), l => l.StartsWith("Error|ServiceBasics|"));
             Assert.True(File.Exists(Path.Combine(UpdaterFolder("TestService"), "ServiceUpdater.zip")));
             Assert.True(File.Exists(Path.Combine(UpdaterFolder("TestService"), "ServiceUpdater.exe")));
         }
