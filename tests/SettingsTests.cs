@@ -1,8 +1,11 @@
 using System.Configuration;
 using System.IO;
+using Alvedor.bnNETServiceBasics.Extensions;
 using Alvedor.bnNETServiceBasics.IniReader;
 using Alvedor.bnNETServiceBasics.Logging;
 using Alvedor.bnNETServiceBasics.Service;
+using Alvedor.bnNETServiceBasics.Settings.Contracts;
+using Autofac;
 using bnNetRemindService.Settings;
 using Xunit;
 
@@ -48,6 +51,32 @@ namespace Backend.Tests
 
             Directory.Delete(appPath);
             Assert.Null(new BnwinLocalIniReader(new ServiceBasicsLogger(), new NativeMethods()).ReadBnWinPathFromBnwinLocalini());
+        }
+
+        [Fact]
+        public void RenamedKeysAndBnContrlIniValues()
+        {
+            var programFiles = TestConfig.NewProgramFiles();
+            var bnWin = Directory.CreateDirectory(Path.Combine(programFiles, "BnWin")).FullName;
+            TestConfig.SetAppSetting("BnWinPath", "");
+            TestConfig.SetAppSetting("Firma", "042");
+            TestConfig.SetAppSetting("Pfad", bnWin);
+            var builder = new ContainerBuilder();
+            builder.RegisterBnWinMandantUserConfig("Firma");
+            builder.RegisterBnWinPathConfig("Pfad");
+            builder.RegisterBasicAlvedorServiceInternals();
+
+            using (var container = builder.Build())
+            {
+                var settings = container.Resolve<IBasicServiceSettings>();
+                Assert.Equal("042\tADMIN", settings.LoginInfo);
+                Assert.Equal(bnWin, settings.BnWinPath.Value);
+
+                var mandants = container.Resolve<MandantSqlConnectionService>();
+                Assert.Equal(Path.Combine(bnWin, "KWPUSer.mdb"), mandants.GetConnectionStringMandants());
+                File.WriteAllText(Path.Combine(bnWin, "bnContrl.ini"), "[sqlconnect]\nALVEDORUser = DBI|srv|user|A||\n");
+                Assert.Equal("DBI|srv|user|A||", mandants.GetConnectionStringMandants());
+            }
         }
 
         [Fact]
