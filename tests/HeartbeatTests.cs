@@ -24,7 +24,7 @@ namespace Backend.Tests
         /// </summary>
         private static void LogToKnownFile(string loggerNamePattern)
         {
-            var file = Path.Combine(Path.GetTempPath(), "heartbeat-" + Guid.NewGuid().ToString("N") + ".log");
+            var file = Path.Combine(TestConfig.NewTempDir(), "heartbeat.log");
             File.WriteAllLines(file, new[]
             {
                 "2026-12-14 10:00:00.0000|INFO|AlvedorRemindService|one",

@@ -14,14 +14,12 @@ namespace Backend.Tests
     {
         private static readonly NLogBasedLogger Logger = new NLogBasedLogger("Alvedor.ServiceInstaller");
 
-        private static string NewTempDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "installer-" + Guid.NewGuid().ToString("N"))).FullName;
-
         private static string UseScStandIn()
         {
-            var scDir = Path.Combine(StandIn.ProgramFiles, "..", "..", "sc");
+            var scDir = Path.Combine(StandIn.RepositoryRoot, "stubs", "sc");
             if (!Environment.GetEnvironmentVariable("PATH").StartsWith(scDir))
                 Environment.SetEnvironmentVariable("PATH", scDir + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
-            var services = Path.Combine(NewTempDir(), "sc-services.tsv");
+            var services = Path.Combine(TestConfig.NewTempDir(), "sc-services.tsv");
             Environment.SetEnvironmentVariable("SC_SERVICES_FILE", services);
             return services;
         }
@@ -29,13 +27,13 @@ namespace Backend.Tests
         [Fact]
         public void Install_UnpacksEditsCopiesAndCreatesTheService()
         {
-            var package = NewTempDir();
+            var package = TestConfig.NewTempDir();
             foreach (var file in new[] { "bnNetRemindService.exe", "bnNetRemindService.exe.config", "NLog.config" })
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(package, file));
             var zip = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bnNetRemindService.zip");
             File.Delete(zip);
             ZipFile.CreateFromDirectory(package, zip);
-            Environment.SetEnvironmentVariable("ProgramFiles", NewTempDir());
+            Environment.SetEnvironmentVariable("ProgramFiles", TestConfig.NewTempDir());
             var services = UseScStandIn();
 
             var configuration = new ServiceConfigurationHelper().Read();
@@ -78,12 +76,12 @@ namespace Backend.Tests
         [Fact]
         public void ScCommandHelper_ErrorInScOutputIsThrown()
         {
-            var fakeSc = NewTempDir();
+            var fakeSc = TestConfig.NewTempDir();
             File.WriteAllText(Path.Combine(fakeSc, "sc"), "#!/bin/sh\necho '[SC] CreateService FAILED with error 1072: marked for deletion'\n");
             System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(fakeSc, "sc")).WaitForExit();
             var path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", fakeSc + Path.PathSeparator + path);
-            Environment.SetEnvironmentVariable("ProgramFiles", NewTempDir());
+            Environment.SetEnvironmentVariable("ProgramFiles", TestConfig.NewTempDir());
             try
             {
                 var configuration = new ServiceConfigurationHelper().Read();
@@ -99,7 +97,7 @@ namespace Backend.Tests
         [Fact]
         public void ExeConfigHelper_ReadsSetsRemovesAndSaves()
         {
-            var file = Path.Combine(NewTempDir(), "svc.exe.config");
+            var file = Path.Combine(TestConfig.NewTempDir(), "svc.exe.config");
             File.WriteAllText(file, "<configuration><appSettings><!-- c --><add key=\"BnWinPath\" value=\"old\" /></appSettings></configuration>");
             var path = new ConfigurationEntry { ConfigPropertyName = "bnwinpath" };
             var added = new ConfigurationEntry { ConfigPropertyName = "JobIntervalSeconds" };
@@ -119,7 +117,7 @@ namespace Backend.Tests
         [Fact]
         public void AppsettingsJsonHelper_ReadsSetsRemovesAndSavesOneAndTwoLevelKeys()
         {
-            var file = Path.Combine(NewTempDir(), "Appsettings.json");
+            var file = Path.Combine(TestConfig.NewTempDir(), "Appsettings.json");
             File.WriteAllText(file, "{ \"ServiceName\": \"Svc\", \"Logging\": { \"LogLevel\": \"Info\" } }");
             var name = new ConfigurationEntry { ConfigPropertyName = "ServiceName" };
             var level = new ConfigurationEntry { ConfigPropertyName = "Logging:LogLevel" };
@@ -143,7 +141,7 @@ namespace Backend.Tests
         [InlineData("Microsoft.Unknown.App", null)]
         public void DotnetHelper_RequiredRuntimeFromRuntimeConfig(string framework, RuntimeType? expected)
         {
-            var exe = Path.Combine(NewTempDir(), "Svc.exe");
+            var exe = Path.Combine(TestConfig.NewTempDir(), "Svc.exe");
             File.WriteAllText(Path.ChangeExtension(exe, ".runtimeconfig.json"),
                 "{ \"runtimeOptions\": { \"tfm\": \"net8.0\", \"framework\": { \"name\": \"" + framework + "\", \"version\": \"8.0.1\" } } }");
             var getRequiredRuntime = typeof(dotnetHelper).GetMethod("GetRequiredRuntime", BindingFlags.NonPublic | BindingFlags.Instance);

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Autofac;
 using Quartz;
 using Quartz.Impl;
@@ -10,13 +9,6 @@ namespace Backend.Tests
 {
     public class ServiceStartTests
     {
-        private static IContainer BuildContainerAsProgramDoes(Assembly serviceAssembly)
-        {
-            var program = serviceAssembly.GetTypes().Single(t => t.Name == "Program");
-            var buildContainer = program.GetMethod("BuildContainer", BindingFlags.NonPublic | BindingFlags.Static);
-            return (IContainer)buildContainer.Invoke(null, null);
-        }
-
         private static string[] StartAndListJobs(Topshelf.ServiceControl serviceControl)
         {
             Assert.True(serviceControl.Start(null));
@@ -36,7 +28,7 @@ namespace Backend.Tests
         public void RemindService_StartSchedulesRemindHeartbeatAndUpdate()
         {
             TestConfig.SetAppSetting("JobIntervalSeconds", null);
-            using (var container = BuildContainerAsProgramDoes(typeof(bnNetRemindService.TextKonstanten).Assembly))
+            using (var container = StandIn.BuildRemindContainer())
             {
                 var serviceControl = container.Resolve<bnNetRemindService.Infrastructure.ServiceControl>();
                 Assert.Equal(new[] { "RemindJob", "ServiceInfoWriteJob", "UpdateJob" }, StartAndListJobs(serviceControl));
@@ -46,7 +38,7 @@ namespace Backend.Tests
         [Fact]
         public void DeliveryNoteService_StartSchedulesProcessingHeartbeatAndUpdate()
         {
-            using (var container = BuildContainerAsProgramDoes(typeof(bnNETLieferscheinVerarbeitungService.ServiceInfrastructure.ServiceControl).Assembly))
+            using (var container = StandIn.BuildServiceContainer(typeof(bnNETLieferscheinVerarbeitungService.ServiceInfrastructure.ServiceControl).Assembly))
             {
                 var serviceControl = container.Resolve<bnNETLieferscheinVerarbeitungService.ServiceInfrastructure.ServiceControl>();
                 Assert.Equal(new[] { "LieferscheinVerarbeitungJob", "ServiceInfoWriteJob", "UpdateJob" }, StartAndListJobs(serviceControl));
@@ -61,7 +53,7 @@ namespace Backend.Tests
             TestConfig.SetAppSetting(setting, "true");
             try
             {
-                using (var container = BuildContainerAsProgramDoes(typeof(bnNetRemindService.TextKonstanten).Assembly))
+                using (var container = StandIn.BuildRemindContainer())
                     Assert.DoesNotContain(job, StartAndListJobs(container.Resolve<bnNetRemindService.Infrastructure.ServiceControl>()));
             }
             finally

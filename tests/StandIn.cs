@@ -15,16 +15,18 @@ namespace Backend.Tests
     /// </summary>
     internal static class StandIn
     {
-        public static string ProgramFiles
+        public static string RepositoryRoot
         {
             get
             {
                 var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
                 while (!File.Exists(Path.Combine(dir.FullName, "Backend.slnx")))
                     dir = dir.Parent;
-                return Path.Combine(dir.FullName, "stubs", "bin", "ProgramFiles");
+                return dir.FullName;
             }
         }
+
+        public static string ProgramFiles => Path.Combine(RepositoryRoot, "stubs", "bin", "ProgramFiles");
 
         public static string BnWinPath => Path.Combine(ProgramFiles, "BnWin");
 

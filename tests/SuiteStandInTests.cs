@@ -127,7 +127,7 @@ namespace Backend.Tests
         [InlineData("Adressen=SQL|srv|adr|A||", typeof(InvalidDataException))]
         public void BasicsWrapper_GrunddatenConnectionMustBeSql(string iniLine, Type refusal)
         {
-            var bnWin = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bnwin-" + Guid.NewGuid().ToString("N"))).FullName;
+            var bnWin = TestConfig.NewTempDir();
             File.WriteAllText(Path.Combine(bnWin, "bnContrl.ini"), "[DBPfade]\n" + iniLine + "\n");
             using (var container = StandIn.BuildRemindContainer(bnWin))
             {

@@ -34,9 +34,11 @@ namespace Backend.Tests
             configSystem?.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(configSystem, null);
         }
 
+        public static string NewTempDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "backend-tests-" + Guid.NewGuid().ToString("N"))).FullName;
+
         public static string NewProgramFiles()
         {
-            var programFiles = Path.Combine(Path.GetTempPath(), "backend-tests-" + Guid.NewGuid().ToString("N"));
+            var programFiles = NewTempDir();
             Directory.CreateDirectory(Path.Combine(programFiles, "bnwinlocal"));
             Environment.SetEnvironmentVariable("ProgramFiles", programFiles);
             return programFiles;

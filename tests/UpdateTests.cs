@@ -34,7 +34,7 @@ namespace Backend.Tests
             _url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
             probe.Stop();
 
-            var updaterExe = Path.Combine(StandIn.ProgramFiles, "..", "..", "..", "tests", "ServiceUpdater", "bin", "Debug", "net48", "ServiceUpdater.exe");
+            var updaterExe = Path.Combine(StandIn.RepositoryRoot, "tests", "ServiceUpdater", "bin", "Debug", "net48", "ServiceUpdater.exe");
             var zip = new MemoryStream();
             using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
                 archive.CreateEntryFromFile(updaterExe, "ServiceUpdater.exe");
@@ -105,7 +105,7 @@ namespace Backend.Tests
         [Fact]
         public void Service_StartsTheUpdaterAboutAMinuteAfterStart()
         {
-            var serviceDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "remind-" + Guid.NewGuid().ToString("N"))).FullName;
+            var serviceDir = TestConfig.NewTempDir();
             foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => f.EndsWith(".dll") || f.Contains("bnNetRemindService.exe") || f.EndsWith("NLog.config")))
                 File.Copy(file, Path.Combine(serviceDir, Path.GetFileName(file)));
             var config = Path.Combine(serviceDir, "bnNetRemindService.exe.config");
