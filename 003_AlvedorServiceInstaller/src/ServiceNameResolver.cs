@@ -1,7 +1,5 @@
 using System.IO;
-using System.Xml.Linq;
-using System.Linq;
-using Newtonsoft.Json.Linq;
+using Alvedor.ServiceInstaller.ServiceConfiguration;
 
 namespace Alvedor.ServiceInstaller
 {
@@ -17,16 +15,13 @@ namespace Alvedor.ServiceInstaller
             if (!string.IsNullOrEmpty(mandant))
                 serviceRoot += "_" + mandant;
 
+            var serviceName = new ConfigurationEntry { ConfigPropertyName = "ServiceName" };
             var appsettings = Path.Combine(serviceRoot, "Appsettings.json");
             if (File.Exists(appsettings))
-                return (string)JObject.Parse(File.ReadAllText(appsettings))["ServiceName"];
+                return new AppsettingsJsonHelper(appsettings).ReadAppSettingsEntry(serviceName).ToString();
 
             var exeConfig = Path.Combine(serviceRoot, Path.GetFileName(serviceExe) + ".config");
-            if (!File.Exists(exeConfig))
-                return null;
-
-            return XDocument.Load(exeConfig).Descendants("appSettings").Elements("add")
-                .FirstOrDefault(e => (string)e.Attribute("key") == "ServiceName")?.Attribute("value")?.Value;
+            return File.Exists(exeConfig) ? (string)new ExeConfigHelper(exeConfig).ReadAppSettingsEntry(serviceName) : null;
         }
     }
 }
