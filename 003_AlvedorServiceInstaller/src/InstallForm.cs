@@ -95,6 +95,9 @@ namespace Alvedor.ServiceInstaller
 
         private bool Install()
         {
+            // Each try starts from the file, because HandleMandantDependentConfig appends the tenant
+            // suffix to the name entries in place.
+            _serviceConfiguration = new ServiceConfigurationHelper().Read();
             // The files helper is disposed before the success message is shown.
             using (var filesHelper = new ServiceFilesHelper(_logger, _serviceConfiguration.ServiceExeFileName))
             {
