@@ -1,5 +1,6 @@
 using bnNETLieferscheinVerarbeitungService.Wrapper.Contracts;
 using Alvedor.bnNETServiceBasics;
+using Alvedor.bnNETServiceBasics.Logging.Contracts;
 using Alvedor.bnNETServiceBasics.Settings.Contracts;
 using Alvedor.bnNETServiceBasics.Wrapper;
 using Alvedor.bnNETServiceBasics.Wrapper.BaseClasses;
@@ -19,7 +20,7 @@ namespace bnNETLieferscheinVerarbeitungService.Wrapper
         private readonly BasicsWrapper _basicsWrapper;
         private const string LieferscheinServiceClassName = "ALVEDOR.Bestellwesen.bnNETZugF20Srv.Verarbeitung.LieferscheinverarbeitungsService";
 
-        public ZugferdWrapper(Alvedor.bnNETServiceBasics.Logging.Contracts.IServiceBasicsLogger logger, IBasicServiceSettings basicServiceSettings, BasicsWrapper basicsWrapper)
+        public ZugferdWrapper(IServiceBasicsLogger logger, IBasicServiceSettings basicServiceSettings, BasicsWrapper basicsWrapper)
             : base(logger, basicServiceSettings, "bnNETZugF20Srv.dll")
         {
             _basicsWrapper = basicsWrapper;
