@@ -20,9 +20,9 @@ namespace Backend.Tests
 
         /// <summary>
         /// Writes a log file of known counts under a file target of the wildcard rule or of a rule
-        /// for the service's logger alone; the target takes no new lines (Fatal only).
+        /// for the service's logger alone; the target takes no new lines (Fatal only, or Off).
         /// </summary>
-        private static void LogToKnownFile(string loggerNamePattern)
+        private static void LogToKnownFile(string loggerNamePattern, LogLevel level)
         {
             var file = Path.Combine(TestConfig.NewTempDir(), "heartbeat.log");
             File.WriteAllLines(file, new[]
@@ -35,7 +35,7 @@ namespace Backend.Tests
                 "2026-12-14 10:00:00.0000|FATAL|AlvedorRemindService|five",
             });
             var configuration = new LoggingConfiguration();
-            configuration.AddRule(LogLevel.Fatal, LogLevel.Fatal,
+            configuration.AddRule(level, level,
                 new FileTarget("file") { FileName = file, Layout = "${longdate}|${level:uppercase=true}|${logger}|${message}" }, loggerNamePattern);
             LogManager.Configuration = configuration;
         }
@@ -45,11 +45,12 @@ namespace Backend.Tests
         /// has no entry assembly.
         /// </summary>
         [Theory]
-        [InlineData("*")]
-        [InlineData("AlvedorRemindService")]
-        public async Task Heartbeat_WritesRecordWithCountsOfTheLogFile(string loggerNamePattern)
+        [InlineData("*", "Fatal", "Fatal")]
+        [InlineData("AlvedorRemindService", "Fatal", "FATAL")]
+        [InlineData("*", "Off", "NONE")]
+        public async Task Heartbeat_WritesRecordWithCountsOfTheLogFile(string loggerNamePattern, string level, string reportedLevel)
         {
-            LogToKnownFile(loggerNamePattern);
+            LogToKnownFile(loggerNamePattern, LogLevel.FromString(level));
             var linesBefore = File.Exists(ServiceConsoleLog) ? File.ReadAllLines(ServiceConsoleLog).Length : 0;
 
             using (var container = StandIn.BuildRemindContainer())
@@ -63,6 +64,7 @@ namespace Backend.Tests
 
             var record = File.ReadAllLines(ServiceConsoleLog).Skip(linesBefore).Single();
             Assert.Contains("Connection=SQL|localhost|bnGrunddaten;ServiceName=Test Service;", record);
+            Assert.Contains(";LogLevel=" + reportedLevel + ";", record);
             Assert.Contains("ExecutingMandant=001;LogLevelLines=5;LogLevelWarnings=2;LogLevelErrors=1;LogLevelFatals=1", record);
         }
     }

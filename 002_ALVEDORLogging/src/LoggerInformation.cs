@@ -114,6 +114,9 @@ namespace ALVEDOR.Logging
         /// <returns>NLog.Loglevel</returns>
         private static LogLevel GetWildCardedLogFileLoglevel()
         {
+            if (LogManager.Configuration == null)
+                return null;
+
             // step 1: get wildcarded LoggingRules
             var wildcardedLoggingRules = LogManager.Configuration.LoggingRules
                                                         .Where(r => r.LoggerNamePattern.Equals("*"));
@@ -122,14 +125,15 @@ namespace ALVEDOR.Logging
             var wildcardedFileTargets = wildcardedLoggingRules
                                         .SelectMany(x => x.Targets
                                                           .Where(t => t is FileTarget), (rl, tg) => new { rl.Levels, tg })
-                                                          .Where(x => x.tg is FileTarget).ToList();
+                                                          .Where(x => x.tg is FileTarget && x.Levels.Any()).ToList();
 
+            // A rule that enables no levels (level Off) names no level; without any other, the
+            // logger's own levels decide.
             if (!wildcardedFileTargets.Any())
             {
                 return null;
             }
 
-            // Throws if a matching rule enables no levels, since Min over an empty set throws.
             return LogLevel.FromOrdinal(wildcardedFileTargets
                                         .Min(l => l.Levels.Min(lvl => lvl.Ordinal)));
         }
