@@ -135,6 +135,46 @@ namespace Backend.Tests
             Assert.Throws<NotImplementedException>(() => reread.ReadAppSettingsEntry(new ConfigurationEntry { ConfigPropertyName = "a:b:c" }));
         }
 
+        /// <summary>
+        /// InstallRequiredRuntime for a service that needs Microsoft.NETCore.App of the given version,
+        /// with only the given scripts on PATH ($BIN is their folder); returns the dotnet script's calls.
+        /// </summary>
+        private static string InstallRuntimeWithScripts(string requiredVersion, params (string Name, string Script)[] scripts)
+        {
+            var bin = TestConfig.NewTempDir();
+            foreach (var (name, script) in scripts)
+            {
+                File.WriteAllText(Path.Combine(bin, name), "#!/bin/sh\n" + script.Replace("$BIN", bin) + "\n");
+                System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, name)).WaitForExit();
+            }
+            var exe = Path.Combine(bin, "Svc.exe");
+            File.WriteAllText(Path.ChangeExtension(exe, ".runtimeconfig.json"),
+                "{ \"runtimeOptions\": { \"framework\": { \"name\": \"Microsoft.NETCore.App\", \"version\": \"" + requiredVersion + "\" } } }");
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin);
+            try
+            {
+                new dotnetHelper().InstallRequiredRuntime(exe);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+            return File.ReadAllText(Path.Combine(bin, "calls")).Trim();
+        }
+
+        [Fact]
+        public void DotnetHelper_InstallsRuntimeOfTheRequiredMajorVersion()
+        {
+            const string dotnet = "echo \"$@\" >> $BIN/calls\necho 'Microsoft.NETCore.App 7.0.5 [/x]'";
+            Assert.Equal("--version\n--list-runtimes", InstallRuntimeWithScripts("7.0.1", ("dotnet", dotnet)));
+            Assert.EndsWith("install --runtime Microsoft.NETCore.App 6.0.0", InstallRuntimeWithScripts("6.0.0", ("dotnet", dotnet)));
+
+            // no dotnet CLI: winget's install puts it on PATH after a while, and the runtime check waits for it
+            Assert.Equal("--list-runtimes", InstallRuntimeWithScripts("7.0.1", ("dotnet.later", dotnet), ("winget", "echo v1.9.0"),
+                ("cmd", "/bin/sleep 1\n/bin/mv $BIN/dotnet.later $BIN/dotnet")));
+        }
+
         [Theory]
         [InlineData("Microsoft.AspNetCore.App", RuntimeType.AspNetCore)]
         [InlineData("Microsoft.NETCore.App", RuntimeType.NetCore)]

@@ -85,7 +85,7 @@ namespace Alvedor.ServiceInstaller
 
                 _logger.LogInfo("[Post Install Batched Start]: Starte '" + batchedProcessStartInfo.FileName + "' mit Arguments: '" + batchedProcessStartInfo.Arguments + "'");
 
-                Process p = new Process()
+                using Process p = new Process()
                 {
                     StartInfo = new ProcessStartInfo(batchedProcessStartInfo.FileName, batchedProcessStartInfo.Arguments)
                 };
@@ -319,15 +319,16 @@ namespace Alvedor.ServiceInstaller
 
         private void TbPathToBnwin_TextChanged(object sender, EventArgs e)
         {
-            if((!_bnWinPathConfiguration.Optional && string.IsNullOrEmpty(TbPathToBnwin.Text))
-                || (!Directory.Exists(TbPathToBnwin.Text)))
+            // An optional path may stay empty; a path that is given must exist and hold bncontrl.ini.
+            if((!_bnWinPathConfiguration.Optional || !string.IsNullOrEmpty(TbPathToBnwin.Text))
+                && (!Directory.Exists(TbPathToBnwin.Text)))
             {
                 TbPathToBnwin.BackColor = System.Drawing.Color.NavajoWhite;
                 BtnInstall.Enabled = false;
                 lblBnWinError.Visible = true;
                 lblBnWinError.Text = "Der Pfad " + TbPathToBnwin.Text + " existiert nicht.";
             }
-            else if (!File.Exists(Path.Combine(TbPathToBnwin.Text, "bncontrl.ini")))
+            else if (!string.IsNullOrEmpty(TbPathToBnwin.Text) && !File.Exists(Path.Combine(TbPathToBnwin.Text, "bncontrl.ini")))
             {
                 BtnInstall.Enabled = false;
                 lblBnWinError.Visible = true;

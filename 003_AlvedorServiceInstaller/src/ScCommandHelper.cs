@@ -35,7 +35,7 @@ class ScCommandHelper
     // it keeps running.
     StopService();
 
-    var process = new Process
+    using var process = new Process
     {
       StartInfo =
       {
@@ -80,6 +80,7 @@ class ScCommandHelper
     proc.Start();
     output = proc.StandardOutput.ReadToEnd();
     proc.WaitForExit(15000);
+    proc.Dispose();
     _logger.LogInfo(output);
     // sc reports failures in its output text rather than through an exception here, so the output
     // is searched case-insensitively for "error" or "exception" and rethrown with the full text.
@@ -102,6 +103,7 @@ class ScCommandHelper
     output = proc.StandardOutput.ReadToEnd();
     _logger.LogInfo(output);
     proc.WaitForExit(15000);
+    proc.Dispose();
     if (output.ToLower().Contains("error") || output.ToLower().Contains("exception"))
       throw new Exception(output);
 
@@ -123,6 +125,7 @@ class ScCommandHelper
       output = proc.StandardOutput.ReadToEnd();
       _logger.LogInfo(output);
       proc.WaitForExit(15000);
+      proc.Dispose();
 
       if (output.ToLower().Contains("error") || output.ToLower().Contains("exception"))
         throw new Exception(output);
@@ -163,7 +166,9 @@ class ScCommandHelper
     // name just installed, so later stop and delete calls act on it.
     _serviceController ??= new ServiceController(serviceName);
     _serviceController.Start();
-    _serviceController.WaitForStatus(ServiceControllerStatus.Running);
+    // A service that stops again while starting never reports Running: the wait ends after 30 seconds
+    // with a TimeoutException, which the installer reports as a failed installation.
+    _serviceController.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
   }
 
   public void InstallWIndowsService(string path, ServiceConfiguration.ServiceConfiguration serviceConfiguration, bool startAfterInstall, string? username = null, string? password = null)

@@ -34,20 +34,19 @@ namespace Alvedor.ServiceInstaller
                 {
                     throw new Exception($"Dotnet is not installed and winget is not installed. Please install dotnet runtime {requiredRuntime.Item1} {requiredRuntime.Item2} or winget manually and restart this installer");
                 }
-                // Starts winget without waiting, so the runtime check below can run before that
-                // install finishes.
+                // Waits for winget's install, so the runtime check below finds the dotnet CLI.
                 InstallDotNetPerWinGet();
             }
 
-            // Any installed runtime of the same type with an equal or higher version counts, e.g.
-            // 6.0.5 satisfies 6.0.0.
+            // Any installed runtime of the same type and major version with an equal or higher
+            // version counts, e.g. 6.0.5 satisfies 6.0.0, 7.0.0 does not.
             if (!IsRequiredRuntimeInstalled(requiredRuntime))
                 InstallDotNetRuntime(requiredRuntime.Item1, requiredRuntime.Item2);
         }
 
         private bool IsWinGetInstalled()
         {
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo =
                 {
@@ -76,7 +75,7 @@ namespace Alvedor.ServiceInstaller
 
         private void InstallDotNetPerWinGet()
         {
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo =
                 {
@@ -87,11 +86,12 @@ namespace Alvedor.ServiceInstaller
             };
 
             process.Start();
+            process.WaitForExit();
         }
 
         private void InstallDotNetRuntime(Version version, RuntimeType runtimeType)
         {
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo =
                 {
@@ -111,12 +111,12 @@ namespace Alvedor.ServiceInstaller
         private bool IsRequiredRuntimeInstalled(Tuple<Version, RuntimeType> requiredRuntime)
         {
             var dotNetCliVersions = GetDotNetCliRuntimeVersions(requiredRuntime.Item2);
-            return dotNetCliVersions.Any(v => v >= requiredRuntime.Item1);
+            return dotNetCliVersions.Any(v => v.Major == requiredRuntime.Item1.Major && v >= requiredRuntime.Item1);
         }
 
         private bool IsDotNetInstalled()
         {
-            var process = new Process { StartInfo = { RedirectStandardOutput = true, FileName = "dotnet", Arguments = "--version", UseShellExecute = false } };
+            using var process = new Process { StartInfo = { RedirectStandardOutput = true, FileName = "dotnet", Arguments = "--version", UseShellExecute = false } };
             try
             {
                 process.Start();
@@ -133,7 +133,7 @@ namespace Alvedor.ServiceInstaller
 
         private List<Version> GetDotNetCliRuntimeVersions(RuntimeType runtimeType)
         {
-            var process = new Process { StartInfo = { RedirectStandardOutput = true, FileName = "dotnet", Arguments = "--list-runtimes", UseShellExecute = false } };
+            using var process = new Process { StartInfo = { RedirectStandardOutput = true, FileName = "dotnet", Arguments = "--list-runtimes", UseShellExecute = false } };
             process.Start();
             var output = process.StandardOutput.ReadToEnd();
             process.WaitForExit(15000);
@@ -149,8 +149,9 @@ namespace Alvedor.ServiceInstaller
                 }
 
                 var lineVersion = line.Split(' ')[1];
-                // Version.Parse throws on preview suffixes such as "7.0.0-rc.1".
-                versions.Add(Version.Parse(lineVersion));
+                // A preview suffix such as "-rc.1" of "7.0.0-rc.1" is left out, since Version.Parse
+                // throws on it.
+                versions.Add(Version.Parse(lineVersion.Split('-')[0]));
             }
 
             return versions;
