@@ -56,6 +56,9 @@ namespace Backend.Tests
                 Assert.Equal("Login failed!", Assert.Throws<InvalidOperationException>(() => basis.Login(null, "999", "ADMIN", false)).Message);
                 Assert.Throws<InvalidOperationException>(() => basis.Login(null, "001", "NOBODY", false));
                 Assert.Throws<InvalidOperationException>(() => basis.Login(null, "NOBODY", false));
+
+                basis.FirmenID = null;
+                Assert.Null(basis.FirmenID);
             }
         }
 

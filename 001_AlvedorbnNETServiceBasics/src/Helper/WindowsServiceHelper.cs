@@ -24,9 +24,9 @@ namespace Alvedor.bnNETServiceBasics.Helper
       {
         var pid = Process.GetCurrentProcess().Id;
         var query = "SELECT * FROM Win32_Service where ProcessId = " + pid;
-        var searcher = new ManagementObjectSearcher(query);
+        using var searcher = new ManagementObjectSearcher(query);
 
-        var collection = searcher.Get();
+        using var collection = searcher.Get();
         // First throws when no service runs in this process, for example in a console start; that
         // case returns null via the catch.
         return (string)collection.Cast<ManagementBaseObject>().First()["Name"];

@@ -48,7 +48,7 @@ namespace Alvedor.bnNETServiceBasics.HttpConnect
 
             using (var request = new HttpRequestMessage(HttpMethod.Get, sourceFile))
             {
-                var response = await _httpClient.SendAsync(request).ConfigureAwait(false);
+                using var response = await _httpClient.SendAsync(request).ConfigureAwait(false);
 
 
                 // Only 200 counts as success; any other status, including other 2xx codes, aborts

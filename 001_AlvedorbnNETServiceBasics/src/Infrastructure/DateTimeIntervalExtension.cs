@@ -11,7 +11,7 @@ public static class DateTimeIntervalExtension
 		{
 			var orderedIntervals = intervals.ToList();
 
-			var intervalsMax = orderedIntervals.Max().Bis;
+			var intervalsMax = orderedIntervals.Max(i => i.Bis);
 			var timeAfterMax = intervalsMax.AddHours(additionalHours).AddMinutes(additionalMinutes);
 			if (!timeAfterMax.Date.Equals(intervalsMax.Date))
 				if (timeAfterMax.TimeOfDay >= orderedIntervals.Min().Von.TimeOfDay)
@@ -29,7 +29,7 @@ public static class DateTimeIntervalExtension
 			var timeBefore = intervalsMax.AddHours(-reducedHours).AddMinutes(-reducedMinutes);
 
 			if (!timeBefore.Date.Equals(intervalsMax.Date))
-				if (timeBefore.TimeOfDay <= orderedIntervals.Max().Bis.TimeOfDay)
+				if (timeBefore.TimeOfDay <= orderedIntervals.Max(i => i.Bis).TimeOfDay)
 					throw new InvalidOperationException("Determined Time is in Datetimeinterval!");
 
 			return timeBefore.TimeOfDay;

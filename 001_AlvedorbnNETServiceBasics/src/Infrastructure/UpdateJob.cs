@@ -152,7 +152,7 @@ namespace Alvedor.bnNETServiceBasics.Infrastructure
 						FileName = updaterExe,
                         WorkingDirectory = targetFolderPath
                     };
-					Process.Start(processStartInfo);
+					Process.Start(processStartInfo)?.Dispose();
 				}
 			}
 			catch (Exception e)

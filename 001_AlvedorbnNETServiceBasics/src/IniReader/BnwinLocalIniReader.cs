@@ -77,7 +77,7 @@ namespace Alvedor.bnNETServiceBasics.IniReader
 				}
 				var partParts = part.Split('|');
 				var uncPath = partParts[0];
-				var applicationPath = partParts[1];
+				var applicationPath = partParts.Length > 1 ? partParts[1] : null;
 
 				_logger.LogDebug($"Checking configured startup.appath '{appPath}' with unc configuratiuon [appPath: '{applicationPath}'  unc:'{uncPath}'] from BnwinLocalini");
 

@@ -1,5 +1,6 @@
 using System;
 using ALVEDOR.Logging;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Reflection;
 using Alvedor.bnNETServiceBasics.Wrapper.ServiceConsole;
@@ -83,15 +84,16 @@ namespace Alvedor.bnNETServiceBasics.Service;
                     
                     // Heartbeat variant: passes the heartbeat interval in minutes where the busy
                     // variant passes its flag.
+                    var infoText = _infoText;
                     var log = _serviceLogCreator.CreateServiceLog(entryAssembly, _windowsServiceSettings.ServiceDisplayName,
                         _serviceConsoleSettings.HeartBeatIntervalForServiceConsole, _basicServiceSettings.BnWinMandant.Value, logDirectory, logLevel, totalLines, warnings, errors, fatals,
-                        _infoText);
+                        infoText);
 
                     _serviceConsoleDatabaseAdapter.WriteToDb(log);
 
                     // Cleared only after a successful write, so a failed write keeps the text for
-                    // the next attempt.
-                    _infoText = null; // Reset
+                    // the next attempt, and only if no new text was set meanwhile.
+                    Interlocked.CompareExchange(ref _infoText, null, infoText); // Reset
                 }
                 catch (Exception ex)
                 {
@@ -118,12 +120,13 @@ namespace Alvedor.bnNETServiceBasics.Service;
                     var entryAssembly = Assembly.GetEntryAssembly();
                     if (entryAssembly == null) throw new InvalidOperationException("Konnte Entry Assembly nicht aufloesen");
 
+                    var infoText = _infoText;
                     var log = _serviceLogCreator.CreateServiceLog(entryAssembly, _windowsServiceSettings.ServiceDisplayName, busy, _basicServiceSettings.BnWinMandant.Value, logDirectory,
-                        logLevel, totalLines, warnings, errors, fatals, _infoText);
+                        logLevel, totalLines, warnings, errors, fatals, infoText);
 
                     _serviceConsoleDatabaseAdapter.WriteToDb(log);
 
-                    _infoText = null; // Reset
+                    Interlocked.CompareExchange(ref _infoText, null, infoText); // Reset
                 }
                 catch (Exception ex)
                 {

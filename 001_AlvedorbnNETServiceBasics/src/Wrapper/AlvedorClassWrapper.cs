@@ -287,8 +287,8 @@ namespace Alvedor.bnNETServiceBasics.Wrapper
 
             var propertyInfo = ResolveProperty(propertyname);
 
-            // Throws NullReferenceException when the property value is null.
-            return propertyInfo.GetValue(WrappedInstance, null).ToString();
+            // A null value gives null.
+            return propertyInfo.GetValue(WrappedInstance, null)?.ToString();
         }
 
         public int GetIntProperty(string propertyname)
@@ -328,9 +328,9 @@ namespace Alvedor.bnNETServiceBasics.Wrapper
 
             var propertyInfo = ResolveProperty(propertyname);
 
-            // The value is turned to text and parsed back using the current culture, so it
-            // round-trips only when text and parse use the same culture.
-            return DateTime.Parse(propertyInfo.GetValue(WrappedInstance, null).ToString());
+            // A DateTime value is returned as it is, with its fraction of a second and its kind;
+            // text is parsed using the current culture.
+            return Convert.ToDateTime(propertyInfo.GetValue(WrappedInstance, null));
         }
 
         private PropertyInfo ResolveProperty(string propertyname)

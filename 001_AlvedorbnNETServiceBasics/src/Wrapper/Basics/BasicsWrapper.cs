@@ -75,12 +75,14 @@ namespace Alvedor.bnNETServiceBasics.Wrapper.Basics
     }
 
     /// <summary>
-    /// Only DbConnect is released here; the base then drops the assembly reference.
+    /// The wrapped classes are released here; the base then drops the assembly reference.
     /// </summary>
     public override void Dispose()
     {
       Logger.LogTrace("BasicsWrapper.Dispose()");
       DbConnect.Dispose();
+      ClsBnNETErrorLog.Dispose();
+      ClsBnNetGrdSrvBase.Dispose();
 
       base.Dispose();
     }

@@ -54,6 +54,14 @@ namespace Alvedor.bnNETServiceBasics.Wrapper.Basics
       return res;
     }
 
+    public override void Dispose()
+    {
+      Logger.LogTrace("ClsbnNetLagerSrv.Dispose()");
+      ClsbnNetLagersrv.Dispose();
+
+      base.Dispose();
+    }
+
     #region Constructors
 
     public ClsbnNetLagerSrv(IServiceBasicsLogger logger, IBasicServiceSettings basicServiceSettings)

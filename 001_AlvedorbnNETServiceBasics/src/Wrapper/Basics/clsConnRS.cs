@@ -140,9 +140,11 @@ namespace Alvedor.bnNETServiceBasics.Wrapper.Basics
         throw new InvalidOperationException(DllName + " - Method 'ClsConnDb.ExecuteSQL(..)' not found.");
       }
 
-      // Although the parameters are ref, values written back by ExecuteSQL are not copied into
-      // command or options.
-      method.Invoke(ClsConnDb.WrappedInstance, new object[] { command, options});
+      // Values written back by ExecuteSQL are copied into command and options.
+      var arguments = new object[] { command, options };
+      method.Invoke(ClsConnDb.WrappedInstance, arguments);
+      command = (string)arguments[0];
+      options = arguments[1];
     }
 
     /// <summary>
