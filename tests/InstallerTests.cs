@@ -74,7 +74,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void ScCommandHelper_ErrorInScOutputIsThrown()
+        public void ScCommandHelper_FailureInScOutputIsThrown()
         {
             var fakeSc = TestConfig.NewTempDir();
             File.WriteAllText(Path.Combine(fakeSc, "sc"), "#!/bin/sh\necho '[SC] CreateService FAILED with error 1072: marked for deletion'\n");
@@ -92,6 +92,12 @@ namespace Backend.Tests
             {
                 Environment.SetEnvironmentVariable("PATH", path);
             }
+
+            // sc's answer to a service that exists already names no error
+            UseScStandIn();
+            var sc = new ScCommandHelper("bnNetRemindService.exe", "", Logger);
+            sc.InstallWIndowsService("/x/bnNetRemindService.exe", new ServiceConfigurationHelper().Read(), false);
+            Assert.Contains("FAILED 1073", Assert.Throws<Exception>(() => sc.InstallWIndowsService("/y/bnNetRemindService.exe", new ServiceConfigurationHelper().Read(), false)).Message);
         }
 
         [Fact]

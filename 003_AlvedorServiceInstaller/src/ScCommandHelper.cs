@@ -83,8 +83,9 @@ class ScCommandHelper
     proc.Dispose();
     _logger.LogInfo(output);
     // sc reports failures in its output text rather than through an exception here, so the output
-    // is searched case-insensitively for "error" or "exception" and rethrown with the full text.
-    if (output.ToLower().Contains("error") || output.ToLower().Contains("exception"))
+    // is searched case-insensitively for "error", "exception" or "failed" (as in "CreateService
+    // FAILED 1073") and rethrown with the full text.
+    if (output.ToLower().Contains("error") || output.ToLower().Contains("exception") || output.ToLower().Contains("failed"))
       throw new Exception(output);
 
     // Description
@@ -104,7 +105,7 @@ class ScCommandHelper
     _logger.LogInfo(output);
     proc.WaitForExit(15000);
     proc.Dispose();
-    if (output.ToLower().Contains("error") || output.ToLower().Contains("exception"))
+    if (output.ToLower().Contains("error") || output.ToLower().Contains("exception") || output.ToLower().Contains("failed"))
       throw new Exception(output);
 
     if (!string.IsNullOrEmpty(username))
@@ -127,7 +128,7 @@ class ScCommandHelper
       proc.WaitForExit(15000);
       proc.Dispose();
 
-      if (output.ToLower().Contains("error") || output.ToLower().Contains("exception"))
+      if (output.ToLower().Contains("error") || output.ToLower().Contains("exception") || output.ToLower().Contains("failed"))
         throw new Exception(output);
     }
 
