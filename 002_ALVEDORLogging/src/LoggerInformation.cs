@@ -87,10 +87,13 @@ namespace ALVEDOR.Logging
 
         /// <summary>
         /// Returns the file target only when exactly one exists across all "*" rules; none or
-        /// several give null.
+        /// several, or no configuration loaded, give null.
         /// </summary>
         public static FileTarget GetWildCardedLogFileTarget()
         {
+            if (LogManager.Configuration == null)
+                return null;
+
             // step 1: get wildcarded LoggingRules
             var wildcardedLoggingRules = LogManager.Configuration.LoggingRules
                                                         .Where(r => r.LoggerNamePattern.Equals("*"));
