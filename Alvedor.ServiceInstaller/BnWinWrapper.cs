@@ -35,13 +35,13 @@ namespace Alvedor.ServiceInstaller
 
                 // The 32-bit Program Files folder is preferred. On 32-bit Windows the variable is
                 // absent, so ProgramFiles is used instead.
-                var programFileX86 = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
-                if (string.IsNullOrEmpty(programFileX86))
-                    programFileX86 = Environment.GetEnvironmentVariable("ProgramFiles");
-                if (programFileX86 != null && !programFileX86.EndsWith("\\"))
-                    programFileX86 = programFileX86 + "\\";
+                var programFilesPath = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
+                if (string.IsNullOrEmpty(programFilesPath))
+                    programFilesPath = Environment.GetEnvironmentVariable("ProgramFiles");
+                if (programFilesPath != null && !programFilesPath.EndsWith("\\"))
+                    programFilesPath = programFilesPath + "\\";
 
-                _bnwinlocalPath = programFileX86 + BnwinlocalExtension(programFileX86) + "\\";
+                _bnwinlocalPath = programFilesPath + BnwinlocalExtension(programFilesPath) + "\\";
 
                 return _bnwinlocalPath;
             }

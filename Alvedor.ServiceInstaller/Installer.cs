@@ -60,7 +60,7 @@ namespace Alvedor.ServiceInstaller
                 new dotnetHelper().InstallRequiredRuntime(ServiceExePath);
 
             new ScCommandHelper(_serviceConfiguration.ServiceExeFileName, _mandant, _logger)
-                .InstallWIndowsService(ServiceExePath, _serviceConfiguration, startAfterInstall, username, password);
+                .InstallWindowsService(ServiceExePath, _serviceConfiguration, startAfterInstall, username, password);
         }
     }
 }

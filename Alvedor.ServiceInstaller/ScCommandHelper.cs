@@ -57,8 +57,8 @@ class ScCommandHelper
   /// <summary>
   /// Installiert einen neuen Windows-Dienst
   /// </summary>
-  /// <param name="sourcePathm">Pfad zur Service .exe-Datei</param>
-  private void InstallWIndowsService(string sourcePathm, string serviceName, string displayName, string description, bool startAfterInstall, string? username = null, string? password = null)
+  /// <param name="sourcePath">Pfad zur Service .exe-Datei</param>
+  private void InstallWindowsService(string sourcePath, string serviceName, string displayName, string description, bool startAfterInstall, string? username = null, string? password = null)
   {
     _logger.LogInfo("Installiere Service serviceName:{serviceName}, displayName:{displayName}, description:{description}", serviceName, displayName, description);
     Process proc;
@@ -69,7 +69,7 @@ class ScCommandHelper
     {
       RedirectStandardOutput = true,
       FileName = "sc",
-      Arguments = "create \"" + EscapeArgument(serviceName) + "\" binpath= \"" + EscapeArgument(sourcePathm) + "\" displayname= \"" + EscapeArgument(displayName) + "\" start= delayed-auto",
+      Arguments = "create \"" + EscapeArgument(serviceName) + "\" binpath= \"" + EscapeArgument(sourcePath) + "\" displayname= \"" + EscapeArgument(displayName) + "\" start= delayed-auto",
       UseShellExecute = false
     };
     proc = new Process
@@ -172,10 +172,10 @@ class ScCommandHelper
     _serviceController.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
   }
 
-  public void InstallWIndowsService(string path, ServiceConfiguration.ServiceConfiguration serviceConfiguration, bool startAfterInstall, string? username = null, string? password = null)
+  public void InstallWindowsService(string path, ServiceConfiguration.ServiceConfiguration serviceConfiguration, bool startAfterInstall, string? username = null, string? password = null)
   {
     // First throws if the configuration lacks a name, display name or description entry.
-    InstallWIndowsService(
+    InstallWindowsService(
           path,
           serviceConfiguration.ConfigurationEntries.First(x => x.Type == typeof(ServiceName)).InitialValue,
           serviceConfiguration.ConfigurationEntries.First(x => x.Type == typeof(ServiceDisplayName)).InitialValue,

@@ -19,8 +19,8 @@ namespace Alvedor.ServiceInstaller
         {
             // A service counts as a .NET Core app when Appsettings.json sits next to its config
             // file.
-            var dotnetCorfig = Path.Combine(Path.GetDirectoryName(configFile), "Appsettings.json");
-            return File.Exists(dotnetCorfig);
+            var appsettings = Path.Combine(Path.GetDirectoryName(configFile), "Appsettings.json");
+            return File.Exists(appsettings);
         }
 
         public void InstallRequiredRuntime(string pathToExe)

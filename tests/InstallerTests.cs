@@ -85,7 +85,7 @@ namespace Backend.Tests
             try
             {
                 var configuration = new ServiceConfigurationHelper().Read();
-                var e = Assert.Throws<Exception>(() => new ScCommandHelper("bnNetRemindService.exe", "", Logger).InstallWIndowsService("/x/bnNetRemindService.exe", configuration, false));
+                var e = Assert.Throws<Exception>(() => new ScCommandHelper("bnNetRemindService.exe", "", Logger).InstallWindowsService("/x/bnNetRemindService.exe", configuration, false));
                 Assert.Contains("FAILED with error 1072", e.Message);
             }
             finally
@@ -96,8 +96,8 @@ namespace Backend.Tests
             // sc's answer to a service that exists already names no error
             UseScStandIn();
             var sc = new ScCommandHelper("bnNetRemindService.exe", "", Logger);
-            sc.InstallWIndowsService("/x/bnNetRemindService.exe", new ServiceConfigurationHelper().Read(), false);
-            Assert.Contains("FAILED 1073", Assert.Throws<Exception>(() => sc.InstallWIndowsService("/y/bnNetRemindService.exe", new ServiceConfigurationHelper().Read(), false)).Message);
+            sc.InstallWindowsService("/x/bnNetRemindService.exe", new ServiceConfigurationHelper().Read(), false);
+            Assert.Contains("FAILED 1073", Assert.Throws<Exception>(() => sc.InstallWindowsService("/y/bnNetRemindService.exe", new ServiceConfigurationHelper().Read(), false)).Message);
         }
 
         [Fact]

@@ -9,12 +9,12 @@ public static class DateTimeIntervalExtension
 	{
 		public static TimeSpan GetTimeAfterIntervals(this IEnumerable<DateTimeInterval> intervals, short additionalMinutes, short additionalHours = 0)
 		{
-			var orderedIntervals = intervals.ToList();
+			var intervalList = intervals.ToList();
 
-			var intervalsMax = orderedIntervals.Max(i => i.Bis);
+			var intervalsMax = intervalList.Max(i => i.Bis);
 			var timeAfterMax = intervalsMax.AddHours(additionalHours).AddMinutes(additionalMinutes);
 			if (!timeAfterMax.Date.Equals(intervalsMax.Date))
-				if (timeAfterMax.TimeOfDay >= orderedIntervals.Min().Von.TimeOfDay)
+				if (timeAfterMax.TimeOfDay >= intervalList.Min().Von.TimeOfDay)
 					throw new InvalidOperationException("Determined Time is in Datetimeinterval!");
 
 
@@ -23,13 +23,13 @@ public static class DateTimeIntervalExtension
 
 		public static TimeSpan GetTimeBeforeIntervals(this IEnumerable<DateTimeInterval> intervals, short reducedMinutes, short reducedHours = 0)
 		{
-			var orderedIntervals = intervals.ToList();
+			var intervalList = intervals.ToList();
 
-			var intervalsMax = orderedIntervals.Min().Von;
-			var timeBefore = intervalsMax.AddHours(-reducedHours).AddMinutes(-reducedMinutes);
+			var intervalsMin = intervalList.Min().Von;
+			var timeBefore = intervalsMin.AddHours(-reducedHours).AddMinutes(-reducedMinutes);
 
-			if (!timeBefore.Date.Equals(intervalsMax.Date))
-				if (timeBefore.TimeOfDay <= orderedIntervals.Max(i => i.Bis).TimeOfDay)
+			if (!timeBefore.Date.Equals(intervalsMin.Date))
+				if (timeBefore.TimeOfDay <= intervalList.Max(i => i.Bis).TimeOfDay)
 					throw new InvalidOperationException("Determined Time is in Datetimeinterval!");
 
 			return timeBefore.TimeOfDay;

@@ -23,7 +23,7 @@ namespace Alvedor.bnNETServiceBasics.Infrastructure
 	{
 		private readonly IServiceBasicsLogger _logger;
 		private readonly IHttpConnect _httpConnect;
-		private readonly IWindowsServiceSettings _windowsServiceWindowsServiceSettings;
+		private readonly IWindowsServiceSettings _windowsServiceSettings;
 		private readonly IUpdaterSettings _updaterSettings;
 		private readonly WindowsServiceHelper _windowsServiceHelper;
 
@@ -39,7 +39,7 @@ namespace Alvedor.bnNETServiceBasics.Infrastructure
 			_windowsServiceHelper = windowsServiceHelper;
 			_logger = logger;
 			_httpConnect = httpConnect;
-			_windowsServiceWindowsServiceSettings = windowsServiceSettings;
+			_windowsServiceSettings = windowsServiceSettings;
 		}
 		
 		public async Task Execute(IJobExecutionContext context)
@@ -60,7 +60,7 @@ namespace Alvedor.bnNETServiceBasics.Infrastructure
 
 			//Dateipfadeinstellungen aus Konfigurationen
 			// Path.Combine, not backslashes: the updater is started in this folder, and Mono's process start maps no backslashes
-			var programdataSubDirectory = Path.Combine("ALVEDOR Informationssysteme GmbH", _windowsServiceWindowsServiceSettings.ServiceName + ".Updater");
+			var programdataSubDirectory = Path.Combine("ALVEDOR Informationssysteme GmbH", _windowsServiceSettings.ServiceName + ".Updater");
 			var updaterZipFileName = _updaterSettings.UpdaterAsseblyName + ".zip";
 			var updaterExeFileName = _updaterSettings.UpdaterAsseblyName + ".exe";
 			var targetFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), programdataSubDirectory);
@@ -129,7 +129,7 @@ namespace Alvedor.bnNETServiceBasics.Infrastructure
 					var serviceName = _windowsServiceHelper.ResolveMyServiceName();
 					if (serviceName == null)
 					{
-						serviceName = _windowsServiceWindowsServiceSettings.ServiceName;
+						serviceName = _windowsServiceSettings.ServiceName;
 						_logger.LogWarning("Using Servicename '" + serviceName + "' from settings.");
 					}
 

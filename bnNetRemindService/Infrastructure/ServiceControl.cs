@@ -14,7 +14,7 @@ namespace bnNetRemindService.Infrastructure
         private readonly ILogger _logger;
         private readonly IJobFactory _jobFactory;
         private readonly IWindowsServiceSettings _windowsServiceSettings;
-        private readonly JobSettings _eDiSettings;
+        private readonly JobSettings _jobSettings;
         private readonly ServiceConsoleDataServiceControl _serviceConsoleDataServiceControl;
         private readonly UpdateServiceControl _updateServiceControl;
         private IScheduler _sched;
@@ -23,14 +23,14 @@ namespace bnNetRemindService.Infrastructure
             ILogger logger,
             IJobFactory jobFactory,
             IWindowsServiceSettings windowsServiceSettings,
-            JobSettings eDiSettingsSettings,
+            JobSettings jobSettings,
             ServiceConsoleDataServiceControl serviceConsoleDataServiceControl,
             UpdateServiceControl updateServiceControl)
         {
             _logger = logger;
             _jobFactory = jobFactory;
             _windowsServiceSettings = windowsServiceSettings;
-            _eDiSettings = eDiSettingsSettings;
+            _jobSettings = jobSettings;
             _serviceConsoleDataServiceControl = serviceConsoleDataServiceControl;
             _updateServiceControl = updateServiceControl;
         }
@@ -57,7 +57,7 @@ namespace bnNetRemindService.Infrastructure
             var trigger = TriggerBuilder.Create()
                 .StartAt(System.DateTimeOffset.Now.AddSeconds(3))
                 .WithSimpleSchedule(x => x
-                    .WithIntervalInSeconds(_eDiSettings.JobIntervalSeconds.Value)
+                    .WithIntervalInSeconds(_jobSettings.JobIntervalSeconds.Value)
                     .RepeatForever())
                 .Build();
 

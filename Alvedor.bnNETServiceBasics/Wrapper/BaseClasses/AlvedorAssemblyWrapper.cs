@@ -36,12 +36,12 @@ namespace Alvedor.bnNETServiceBasics.Wrapper.BaseClasses
 
       if (LoadLocalDllFile()) return;
 
-      LoadDllFormBnWinLocalBin();
+      LoadDllFromBnWinLocalBin();
     }
 
-    private void LoadDllFormBnWinLocalBin()
+    private void LoadDllFromBnWinLocalBin()
     {
-      Logger?.LogTrace("AlvedorAssemblyWrapper.LoadDllFormBnWinLocalBin()");
+      Logger?.LogTrace("AlvedorAssemblyWrapper.LoadDllFromBnWinLocalBin()");
 
       // Reading BnwinlocalPath here is what first sets IsSolteria.
       var dllPath = Path.Combine(BnwinlocalPath, @"bin", DllName);
