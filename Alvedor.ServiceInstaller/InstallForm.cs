@@ -113,10 +113,9 @@ namespace Alvedor.ServiceInstaller
                     return false;
                 }
 
-                dotnetHelper helper = new dotnetHelper();
                 // Decides whether settings live in appsettings JSON or an exe .config file. Both
                 // are handled through IConfigurationHelper.
-                bool isDotNetCore = helper.IsDotNetCoreApp(filesHelper.ConfigFilePath);
+                bool isDotNetCore = new dotnetHelper().IsDotNetCoreApp(filesHelper.ConfigFilePath);
 
                 IConfigurationHelper configurationHelper = null;
                 if (isDotNetCore)
@@ -271,10 +270,9 @@ namespace Alvedor.ServiceInstaller
         private void InstallForm_Shown(object sender, EventArgs e)
         {
 
-            var serviceHelper = new ServiceConfigurationHelper();
             try
             {
-                _serviceConfiguration = serviceHelper.Read();
+                _serviceConfiguration = new ServiceConfigurationHelper().Read();
                 if(_serviceConfiguration == null)
                     throw new InvalidDataException("Fehler beim Laden der Konfig");
                 if (string.IsNullOrEmpty(_serviceConfiguration.ServiceExeFileName))

@@ -176,8 +176,7 @@ namespace Alvedor.ServiceInstaller
         private static string GetRuntimeConfigJsonPath(string pathToExe)
         {
             // For example, C:\Svc\App.exe maps to C:\Svc\App.runtimeconfig.json.
-            var filename = Path.Combine(Path.GetDirectoryName(pathToExe), Path.GetFileNameWithoutExtension(pathToExe) + ".runtimeconfig.json");
-            return filename;
+            return Path.Combine(Path.GetDirectoryName(pathToExe), Path.GetFileNameWithoutExtension(pathToExe) + ".runtimeconfig.json");
         }
 
         private RuntimeType GetRuntime(string description)

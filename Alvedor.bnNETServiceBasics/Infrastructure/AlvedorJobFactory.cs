@@ -30,8 +30,7 @@ namespace Alvedor.bnNETServiceBasics.Infrastructure
 				throw new Exception("Boom!");
 
 			var jobType = bundle.JobDetail.JobType;
-			var logMessage = $"Neuer Job \"{jobType}\" gestartet:";
-			_logger.LogInfo(logMessage);
+			_logger.LogInfo($"Neuer Job \"{jobType}\" gestartet:");
 
 			try
 			{
@@ -43,8 +42,7 @@ namespace Alvedor.bnNETServiceBasics.Infrastructure
 				}
 				else
 				{
-					var message = $"Angeforderter Job-Typ \"{jobType}\" konnte nicht aufgelöst werden.";
-					throw new InvalidOperationException(message);
+					throw new InvalidOperationException($"Angeforderter Job-Typ \"{jobType}\" konnte nicht aufgelöst werden.");
 				}
 			}
 			catch (Exception e)
@@ -60,8 +58,7 @@ namespace Alvedor.bnNETServiceBasics.Infrastructure
 
 			(job as IAlvedorJob)?.LifetimeScope.Dispose();
 
-			var message = $"Job \"{job.GetType()}\" wurde beendet.";
-			_logger.LogInfo(message);
+			_logger.LogInfo($"Job \"{job.GetType()}\" wurde beendet.");
 		}
 	}
 }

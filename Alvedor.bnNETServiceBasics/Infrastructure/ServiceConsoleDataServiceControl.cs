@@ -23,9 +23,9 @@ namespace Alvedor.bnNETServiceBasics.Infrastructure
 				.Build();
 
 			ITrigger trigger = TriggerBuilder.Create()
-				.StartAt(DateTimeOffset.Now.AddSeconds((double) _serviceConsoleSettings.HeartBeatStartUpDelaySeconds))
+				.StartAt(DateTimeOffset.Now.AddSeconds(_serviceConsoleSettings.HeartBeatStartUpDelaySeconds))
 				.WithSimpleSchedule(x =>
-					x.WithIntervalInMinutes((int) _serviceConsoleSettings.HeartBeatIntervalForServiceConsole)
+					x.WithIntervalInMinutes(_serviceConsoleSettings.HeartBeatIntervalForServiceConsole)
 						.RepeatForever())
 				.Build();
 

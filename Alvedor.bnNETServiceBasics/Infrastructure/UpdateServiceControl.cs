@@ -77,10 +77,7 @@ namespace Alvedor.bnNETServiceBasics.Infrastructure
 
 			var startupTryingUpdateTrigger = GetStartupTryingUpdateTrigger(updateJob);
 
-			var scheduleTime = GetUpdateScheduleTime(notBetweenTheseIntervals, additionalHours, additionalMinutes);
-			
-			var hour = scheduleTime.Item1;
-			var minute = scheduleTime.Item2;
+			var (hour, minute) = GetUpdateScheduleTime(notBetweenTheseIntervals, additionalHours, additionalMinutes);
 
 			_logger.LogInfo($"Nightly update scheduled for {hour:00}:{minute:00}");
 
@@ -100,15 +97,13 @@ namespace Alvedor.bnNETServiceBasics.Infrastructure
 
 		private ITrigger GetStartupTryingUpdateTrigger(IJobDetail updateJob)
 		{
-			var startupTryingUpdateTrigger = TriggerBuilder.Create()
+			return TriggerBuilder.Create()
 				.WithSchedule(SimpleScheduleBuilder.Create()
 					.WithIntervalInSeconds(10))
 				.StartAt(DateTimeOffset.Now.AddSeconds(SecondsAfterStartupToUpdate))
 				.WithIdentity(StartupUpdateTryingTriggerId)
 				.ForJob(updateJob)
 				.Build();
-
-			return startupTryingUpdateTrigger;
 		}
 
 		private (int, int) GetUpdateScheduleTime(IEnumerable<DateTimeInterval> notBetweenTheseIntervals, short additionalHours , short additionalMinutes)

@@ -19,9 +19,7 @@ namespace Alvedor.bnNETServiceBasics.IniReader
 
 		public string GetValue(string sektion, string key, string standardwert)
 		{
-			var result = _nativeMethods.GetIniValue(sektion, key, standardwert, System.IO.Path.Combine(_basicServiceSettings.BnWinPath.Value, BnControlIni));
-
-			return result;
+			return _nativeMethods.GetIniValue(sektion, key, standardwert, System.IO.Path.Combine(_basicServiceSettings.BnWinPath.Value, BnControlIni));
 		}
 
 

@@ -22,9 +22,7 @@ namespace Alvedor.bnNETServiceBasics.IniReader
 		public string GetValue(string sektion, string key, string standardwert)
 		{
 			_logger.LogTrace($"{nameof(BnwinLocalIniReader)}.{nameof(GetValue)}({sektion}, {key}, {standardwert})");
-			var result = _nativeMethods.GetIniValue(sektion, key, standardwert, Path.Combine(BnwinlocalPath, BnwinlocalIni));
-
-			return result;
+			return _nativeMethods.GetIniValue(sektion, key, standardwert, Path.Combine(BnwinlocalPath, BnwinlocalIni));
 		}
 
 

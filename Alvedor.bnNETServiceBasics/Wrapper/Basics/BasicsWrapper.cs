@@ -34,9 +34,7 @@ namespace Alvedor.bnNETServiceBasics.Wrapper.Basics
         throw new InvalidOperationException($"BasicsWrapper - Method 'GetDBPfad' not found.");
       }
 
-      var res = methodGetDbPfad.Invoke(DbConnect.WrappedInstance, parameters);
-
-      return (string)res;
+      return (string)methodGetDbPfad.Invoke(DbConnect.WrappedInstance, parameters);
     }
 
     public string GetgrddatDbConnectionBnWinStyle()

@@ -178,8 +178,7 @@ namespace Alvedor.bnNETServiceBasics.Wrapper.Basics
       ClsConnRs = new AlvedorClassWrapper(logger, basicServiceSettings, this, "ALVEDOR.Basics.bnNETDbConn.clsConnRS");
       // The connection string is resolved through the install's DBConnect for the given database
       // family.
-      var connect = GetDbConnectionstring(datebaseFamily);
-      Connect(connect);
+      Connect(GetDbConnectionstring(datebaseFamily));
     }
 
     #endregion

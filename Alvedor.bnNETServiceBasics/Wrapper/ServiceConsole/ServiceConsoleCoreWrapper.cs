@@ -118,9 +118,7 @@ namespace Alvedor.bnNETServiceBasics.Wrapper.ServiceConsole
                 throw new System.InvalidOperationException($"{DllName} - Method '{nameof(IsDatabaseSupported)}' not found in '{_serviceLogHelper.WrappedType}'.");
             }
 
-            var result = methodInfo.Invoke(_serviceLogHelper.WrappedInstance, null);
-
-            return (bool)result;
+            return (bool)methodInfo.Invoke(_serviceLogHelper.WrappedInstance, null);
         }
 
         public override void Dispose()
