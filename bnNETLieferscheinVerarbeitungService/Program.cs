@@ -19,10 +19,6 @@ namespace bnNETLieferscheinVerarbeitungService
     /// </summary>
     internal class Program
     {
-        /// <summary>
-        /// This constant is never read; the recovery delay is passed as the literal 2 below, so
-        /// changing it alone has no effect.
-        /// </summary>
         private const int RestartDelayInMinutes = 2;
 
         private static void Main(string[] args)
@@ -58,7 +54,7 @@ namespace bnNETLieferscheinVerarbeitungService
                 //verzögerter Start, wichtig für abhängige Dienste
                 cfg.StartAutomaticallyDelayed();
                 //Neustart nach 2 Minuten
-                cfg.EnableServiceRecovery(opt => opt.RestartService(2));
+                cfg.EnableServiceRecovery(opt => opt.RestartService(RestartDelayInMinutes));
                 
                 cfg.SetDescription(windowsServiceSettings.ServiceDescription);
                 cfg.SetDisplayName(windowsServiceSettings.ServiceDisplayName);

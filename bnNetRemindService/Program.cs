@@ -64,7 +64,7 @@ namespace bnNetRemindService
                 "ALVEDOR.Common.bnNETCommon.Serverdienste.bnNETRemind",
                 "clsRemind");
 
-            c.RegisterBasicAlvedorServiceInternals("AlvedorRemindService");
+            c.RegisterBasicAlvedorServiceInternals(TextKonstanten.ProgramName);
             c.RegisterUpdaterDependencies();
             c.RegisterServiceConsoleDependencies();
 
